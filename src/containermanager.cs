@@ -1440,9 +1440,7 @@ namespace ContainerManager
             string sType = "Slide";
             if (index >=0 && index <= (FileManager.fileManager.MAXLCMSLIDES - 1))
             {
-                // The slide's container type enum value is used directly as an index into
-                // containerTypeNames.
-                sType = this.containerTypeNames [(int) this.LCMContainerType[index]];
+                sType = this.containerTypeNames [index];
             }
             return sType;
         }
