@@ -204,7 +204,7 @@ namespace Container
             new FileManager.StageGeometries ().GetLocations (ref locs, true);
             foreach (CommonTypesParms.containerLocation loc in locs)
             {
-                if (loc.type == Type && loc.position == position)
+                if (loc != null && loc.type == Type && loc.position == position)
                 {
                     PhysicalCoordinateX = loc.locationX;
                     PhysicalCoordinateY = loc.locationY;

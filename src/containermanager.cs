@@ -71,7 +71,7 @@ namespace ContainerManager
 
         /// <summary>
         /// Containers are loaded from the plugin list first. The four offload containers are then
-        /// appended directly after them, so maxContainers equals the plugin count plus 4.
+        /// appended directly after them, so maxContainers equals the created plugin count plus 4.
         /// </summary>
         private void LoadOptions ()
         {
@@ -82,20 +82,20 @@ namespace ContainerManager
             int i = 0;
             //Assuming first three are the LCM slides as defined in the XML file.
             containerTypeNames = new string[40];
-            for (; i<plugins.names.Length; i++)
+            for (int p=0; p<plugins.names.Length; p++)
             {
-                if (plugins.names[i] != null)
+                if (plugins.names[p] != null)
                 {
-                    // The slot index follows the plugin list index. A null entry leaves a gap, and
-                    // a gap before maxContainers will break the loops that do not check for null.
-                    containers[i] = (Container.container) licenses.CreateLateBoundInstance(plugins.names[i].assemblyName,plugins.names[i].typeName);
+                    // Slots are filled in order, so a null entry or a failed creation leaves no gap.
+                    containers[i] = (Container.container) licenses.CreateLateBoundInstance(plugins.names[p].assemblyName,plugins.names[p].typeName);
                     if (containers[i] != null)
                     {
-                        containerTypeNames[i] = plugins.names[i].typeName;
+                        containerTypeNames[i] = plugins.names[p].typeName;
                         // Only the first MAXLCMSLIDES plugin slots override the default LCMSlide
                         // type kept for each slide ID.
                         if (i < FileManager.fileManager.MAXLCMSLIDES)
                             LCMContainerType[i] = containers[i].Type;
+                        i ++;
                     }
                 }
             }
@@ -329,7 +329,7 @@ namespace ContainerManager
                             // Records match containers by ID. The type check follows the ID match,
                             // so a cap or offload container with the same ID placed earlier in the
                             // array does not stop the search.
-                            if ((int)id == containers[i].ID)   
+                            if (containers[i] != null && (int)id == containers[i].ID)   
                             {
                                 if (containers[i].Type == CommonTypesParms.containerType.LCMSlide || containers[i].Type == CommonTypesParms.containerType.Microlafinator)
                                 {
@@ -495,11 +495,10 @@ namespace ContainerManager
                 containers[newIndex].Initialize (loadPosition);
                 containers[newIndex].MaterialType = capType;
 
-                // Only the first maxcaps caps added get a starting position recorded in their
-                // history row.
-                if (capIndex < maxcaps)
+                // Caps with IDs 1..maxcaps get a starting position recorded in their history row.
+                if (containers[newIndex].ID >= 1 && containers[newIndex].ID <= maxcaps)
                 {
-                    capPositions[capIndex,0] = (int) loadPosition;
+                    capPositions[containers[newIndex].ID - 1,0] = (int) loadPosition;
                     capIndex++;
                 }
 
@@ -1086,11 +1085,10 @@ namespace ContainerManager
         {
             outContainer = new CommonTypesParms.containerLocation();
             outContainer.type = CommonTypesParms.containerType.None;
-            for (int i=0; i<maxContainers; i++)
+            for (int i=0; i<locations.Length; i++)
             {
-                // Entries are read from locations, but the loop is bounded by maxContainers, the
-                // count of loaded containers. Each index up to maxContainers must hold a non-null
-                // entry in locations.
+                if (locations[i] == null)
+                    continue;
                 if (locations[i].type == CommonTypesParms.containerType.SlideCap)
                 {
                     if ( (x - locations[i].currentLocationX)*(x - locations[i].currentLocationX) +
@@ -1284,7 +1282,7 @@ namespace ContainerManager
             {
                 // The position enum is compared as an int with id, so callers pass a position
                 // value here, not a container ID.
-                if ( (int) locations[i].position == id && locations[i].type == type)
+                if (locations[i] != null && (int) locations[i].position == id && locations[i].type == type)
                 {
                     locations[i].CopyContainer (ref outContainer);
                     retVal = true;

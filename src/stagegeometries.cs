@@ -118,6 +118,8 @@ namespace FileManager
             stageGeometriesSerializer geometry = Read (alternate);
             foreach (CommonTypesParms.containerLocation loc in geometry.locations)
             {
+                if (loc == null)
+                    continue;
                 loc.locationX += geometry.stageOffsetX;
                 loc.locationY += geometry.stageOffsetY;
                 loc.currentLocationX = loc.locationX;

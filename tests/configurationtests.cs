@@ -24,6 +24,13 @@ namespace ContainerManager.Tests
             Assert.Equal (115000f, all[6].locationX);
             Assert.Equal (55000f, all[6].locationY);
             Assert.Equal (6000f, all[6].radius);
+
+            //A plugin that can't be created leaves no gap before the offload containers.
+            ReplaceInFile ("CMContainersOptions.xml", "<assemblyName>Containers</assemblyName>", "<assemblyName>Missing</assemblyName>");
+            manager = new containerManager (new FileManager.fileManager ());
+            Assert.Equal (2, manager.GetNumberContainers (containerType.LCMSlide));
+            manager.GetAllContainers (out all);
+            Assert.Equal (containerPosition.Offload4, all[5].position);
         }
 
         [Fact]

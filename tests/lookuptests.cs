@@ -139,6 +139,14 @@ namespace ContainerManager.Tests
             Assert.Equal (115000f, loc.locationX);
             Assert.False (manager.GetLocation ((int) containerPosition.Offload2, containerType.SlideCap, out loc));
             Assert.Null (loc);
+
+            //An empty entry in the geometry file is passed over.
+            ReplaceInFile ("StageGeometries.xml", "<containerLocation>.*?</containerLocation>",
+                "<containerLocation xsi:nil=\"true\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" />");
+            manager = StartManager ();
+            Assert.True (manager.GetLocation ((int) containerPosition.Offload2, containerType.OffloadContainer, out loc));
+            manager.GetContainerAtPosition (50000, 50000, out loc);
+            Assert.Equal (containerPosition.Unload2, loc.position);
         }
     }
 }
