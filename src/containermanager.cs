@@ -25,7 +25,6 @@ namespace ContainerManager
         private static int maxrecords = 7;
         private static int maxcaps = 4;
         private int[,] capPositions = new int[maxcaps, maxrecords];
-        private int capIndex = 0;
         private const int NOCAPS2LOAD = 99;
         private int activeCapIndex = NOCAPS2LOAD;
         //Locations of containers
@@ -499,7 +498,6 @@ namespace ContainerManager
                 if (containers[newIndex].ID >= 1 && containers[newIndex].ID <= maxcaps)
                 {
                     capPositions[containers[newIndex].ID - 1,0] = (int) loadPosition;
-                    capIndex++;
                 }
 
                 //If it is already on slide all is set
