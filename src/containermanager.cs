@@ -189,8 +189,8 @@ namespace ContainerManager
             bool ret = true;
 
             //The idea is to divide slides with separate IDs to allow loading.
-            int slideID = (int)CommonTypesParms.containerPosition.Load1;
-            int caribouID = (int) CommonTypesParms.containerPosition.Unload1;
+            int capPosition = (int)CommonTypesParms.containerPosition.Load1;
+            int slidePosition = (int) CommonTypesParms.containerPosition.Unload1;
 
             try
             {
@@ -199,11 +199,11 @@ namespace ContainerManager
                     if (containers[i] != null)
                     {
                         if (containers[i].Type == CommonTypesParms.containerType.SlideCap)
-                            containers[i].Initialize ((CommonTypesParms.containerPosition) slideID++ );
+                            containers[i].Initialize ((CommonTypesParms.containerPosition) capPosition++ );
                         else if (containers[i].Type == CommonTypesParms.containerType.LCMSlide)
-                            containers[i].Initialize ((CommonTypesParms.containerPosition) caribouID ++);
+                            containers[i].Initialize ((CommonTypesParms.containerPosition) slidePosition ++);
                         else if (containers[i].Type == CommonTypesParms.containerType.Microlafinator)
-                            containers[i].Initialize ((CommonTypesParms.containerPosition) caribouID ++);              
+                            containers[i].Initialize ((CommonTypesParms.containerPosition) slidePosition ++);              
 
                         // Caps take their position from initialization but are then parked at
                         // NoPos until they are actually loaded.
