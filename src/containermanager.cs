@@ -974,8 +974,8 @@ namespace ContainerManager
         }
         public bool PointCrossesRegion(float x, float y,float toX, float toY)
         {
-            int slidefromID = -1;
-            int slidetoID = -1;
+            int fromIndex = -1;
+            int toIndex = -1;
 
             for (int i=0; i<maxContainers; i++)
             {
@@ -990,9 +990,7 @@ namespace ContainerManager
                         containers[i].PhysicalCoordinateY >= y &&
                         (containers[i].PhysicalCoordinateY -containers[i].Height) <= y)
                     {
-                        // Stores the array index, not the container ID. Only equality with
-                        // slidetoID matters, so either works.
-                        slidefromID = i;
+                        fromIndex = i;
                         break;
                     }
                 }
@@ -1003,13 +1001,13 @@ namespace ContainerManager
                         (y - containers[i].PhysicalCoordinateY)*(y - containers[i].PhysicalCoordinateY)
                         <= containers[i].Radius*containers[i].Radius)
                     {
-                        slidefromID = i;
+                        fromIndex = i;
                         break;
                     }
                 }
             }
 
-            if (slidefromID == -1)
+            if (fromIndex == -1)
                 return false;
 
             for (int i=0; i<maxContainers; i++)
@@ -1022,7 +1020,7 @@ namespace ContainerManager
                         containers[i].PhysicalCoordinateY >= toY &&
                         (containers[i].PhysicalCoordinateY -containers[i].Height) <= toY)
                     {
-                        slidetoID = i;
+                        toIndex = i;
                         break;
                     }
                 }
@@ -1033,7 +1031,7 @@ namespace ContainerManager
                         (toY - containers[i].PhysicalCoordinateY)*(toY - containers[i].PhysicalCoordinateY)
                         <= containers[i].Radius*containers[i].Radius)
                     {
-                        slidetoID = i;
+                        toIndex = i;
                         break;
                     }
                 }
@@ -1042,7 +1040,7 @@ namespace ContainerManager
             // Returns true when the end point lies in a different holder, or in no holder at all.
             // Returns false when both points share a holder, and also when the start point lies in
             // no holder.
-            if (slidefromID != slidetoID)
+            if (fromIndex != toIndex)
                 return true;
 
             return false;
