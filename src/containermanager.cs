@@ -139,10 +139,10 @@ namespace ContainerManager
                             // shifts the matching for the ones after it.
                             if (locations[i].type == CommonTypesParms.containerType.OffloadContainer && locations[i].position == CommonTypesParms.containerPosition.Offload1 + offloadIndex)
                             {
-                                containers[j].Depth = (float) locations[i].depth;
-                                containers[j].Radius = (float) locations[i].radius;
-                                containers[j].PhysicalCoordinateX = (float) locations[i].locationX;
-                                containers[j].PhysicalCoordinateY = (float) locations[i].locationY;
+                                containers[j].Depth = locations[i].depth;
+                                containers[j].Radius = locations[i].radius;
+                                containers[j].PhysicalCoordinateX = locations[i].locationX;
+                                containers[j].PhysicalCoordinateY = locations[i].locationY;
                                 offloadIndex ++;
                                 break;
                             }
@@ -318,7 +318,7 @@ namespace ContainerManager
                     // stay applied.
                     while (fs.Position < fs.Length)
                     {
-                        int id = (int) r.ReadInt32 ();
+                        int id = r.ReadInt32 ();
                         int type = r.ReadInt32 ();
                         string name = r.ReadString ();
                         string notes = r.ReadString ();
@@ -328,7 +328,7 @@ namespace ContainerManager
                             // Records match containers by ID. The type check follows the ID match,
                             // so a cap or offload container with the same ID placed earlier in the
                             // array does not stop the search.
-                            if (containers[i] != null && (int)id == containers[i].ID)   
+                            if (containers[i] != null && id == containers[i].ID)   
                             {
                                 if (containers[i].Type == CommonTypesParms.containerType.LCMSlide || containers[i].Type == CommonTypesParms.containerType.Microlafinator)
                                 {
@@ -1321,7 +1321,7 @@ namespace ContainerManager
                             // each axis, which is a square of side 2*radius rather than a circle.
                             // For example, radius 10 at (100,50) takes x in 91..109 and y in
                             // 41..59.
-                            if ( (locs[i].radius > (float) Math.Abs (x - locs[i].locationX)) && (locs[i].radius > (float) Math.Abs (y - locs[i].locationY)))
+                            if ( (locs[i].radius > Math.Abs (x - locs[i].locationX)) && (locs[i].radius > Math.Abs (y - locs[i].locationY)))
                             {
                                 // For offload spots the returned box is centred with half the
                                 // radius each side. For example, radius 10 at (100,50) gives Xmax
@@ -1339,7 +1339,7 @@ namespace ContainerManager
                             locs[i].type == CommonTypesParms.containerType.QCContainer	||
                             locs[i].position == CommonTypesParms.containerPosition.CameraWC)
                         {
-                            if ( (locs[i].radius > (float) Math.Abs (x - locs[i].locationX)) && (locs[i].radius > (float) Math.Abs (y - locs[i].locationY)))
+                            if ( (locs[i].radius > Math.Abs (x - locs[i].locationX)) && (locs[i].radius > Math.Abs (y - locs[i].locationY)))
                             {
                                 // For caps, QC spots and the camera position the box spans the
                                 // full diameter. For example, radius 10 at (100,50) gives Xmax
@@ -1388,8 +1388,8 @@ namespace ContainerManager
         public bool GetOverviewDimensions (out int width, out int height)
         {
             // Default overview size, used when the stage insert info is not available.
-            width = (int) 480;
-            height = (int) 160;
+            width = 480;
+            height = 160;
             bool retVal = false;
 
             FileManager.StageInsertInfo info = this.sg.GetStageInsertInfo ();
