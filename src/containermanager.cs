@@ -481,9 +481,8 @@ namespace ContainerManager
             }
 
             LicenseOptions.licenseOptions licenses = new LicenseOptions.licenseOptions (40);
-            containers[newIndex] = new Container.container();
-            // This replaces the object created on the line above. If the late-bound creation
-            // yields null, the slot ends up empty and maxContainers is not incremented.
+            // If the late-bound creation yields null, the slot ends up empty and maxContainers is
+            // not incremented.
             containers[newIndex] = (Container.container) licenses.CreateLateBoundInstance ("Containers","Containers.Cap");
             if (containers[newIndex] != null)
             {
@@ -1378,8 +1377,7 @@ namespace ContainerManager
             }
             catch
             {
-                string msg = "Problem reading {0} file.";
-                throw new Exception(string.Format(msg,"stage geometry"));
+                throw new Exception(string.Format("Problem reading {0} file.","stage geometry"));
             }
 
             return retVal;
