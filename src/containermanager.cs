@@ -475,7 +475,7 @@ namespace ContainerManager
             int newIndex = maxContainers;
 
             // The backing array holds 15 entries, so any add beyond that is refused.
-            if (maxContainers > 0 && newIndex >= 15)
+            if (maxContainers > 0 && newIndex >= containers.Length)
             {
                 return false;
             }
